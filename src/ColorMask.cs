@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 
-using Extensions.Coroutines;
+using static Extensions.Coroutines;
 
 public class ColorMask : MonoBehaviour
 {

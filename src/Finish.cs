@@ -1,5 +1,5 @@
 using System;
-using Extensions.Coroutines;
+using Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

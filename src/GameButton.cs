@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Extensions.Coroutines;
+using static Extensions.Coroutines;
 using UnityEngine.EventSystems;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using Extensions.Coroutines;
+using static Extensions.Coroutines;
 using UnityEngine.SceneManagement;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
@@ -54,7 +54,7 @@ public class Loader : MonoBehaviour
         Console.ShowFPS = false;
         Console.ShowLog = false;
 
-        Languages.LoadLanguage();
+        Languages.SetLanguage((SystemLanguage)Languages.LoadLanguage());
         
         // ProgressScreen style init
         ProgressScreen.MessageTextStyle.FontFamily = font;

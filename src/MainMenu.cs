@@ -1,4 +1,4 @@
-using Extensions.Coroutines;
+using Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 
