@@ -118,14 +118,14 @@ namespace Extensions
 			Coroutine routine;
 			int run;
 
-			public Interpolation(float _duration, float _from, float _to, bool _loop = false, MonoBehaviour _owner = null, bool _unscaled = false)
+			public Interpolation(float duration, float from, float to, bool loop = false, MonoBehaviour owner = null, bool unscaled = false)
 			{
-				duration = _duration;
-				from = _from;
-				to = _to;
-				loop = _loop;
-				owner = _owner;
-				unscaled = _unscaled;
+				this.duration = duration;
+				this.from = from;
+				this.to = to;
+				this.loop = loop;
+				this.owner = owner;
+				this.unscaled = unscaled;
 			}
 
 			bool Ended
