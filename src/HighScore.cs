@@ -295,6 +295,7 @@ public class HighScore : MonoBehaviour {
     /// </summary>
     public static void isRecord(int _score, Action<bool> callBack)
     {
+        localScores = PlayerPrefs.GetString("Scores", localScores);
         if (isRecordLocal(_score))
         {
             callBack.Invoke(true);

@@ -357,7 +357,9 @@ public class Pointer : MonoBehaviour {
 								evtData.eventType = EventType.OnPointerExit;
 								// Exit is left out of currentEvents so it cannot become the
 								// previous state for the next frame.
+								evtData.target = lastData.target;
 								ApplyEvent (evtData, false);
+								evtData.target = go;
 
 								evtData.eventType = EventType.OnPointerEnter;
 								ApplyEvent (evtData);
@@ -373,7 +375,9 @@ public class Pointer : MonoBehaviour {
 				if (lastData != null) {
 						if (System.Object.ReferenceEquals (lastData.target, go) != true) {
 							evtData.eventType = EventType.OnPointerExit;
+							evtData.target = lastData.target;
 							ApplyEvent (evtData, false);
+							evtData.target = go;
 							evtData.eventType = EventType.OnPointerEnter;
 							ApplyEvent (evtData);
 						} else {
@@ -498,7 +502,9 @@ public class Pointer : MonoBehaviour {
 				if (lastData != null) {
 					if (lastData.target != null) {
 						evtData.eventType = EventType.OnPointerExit;
+						evtData.target = lastData.target;
 						ApplyEvent (evtData, false);
+						evtData.target = go;
 						
 						evtData.eventType = EventType.OnPointerEnter;
 						ApplyEvent (evtData);
@@ -515,7 +521,9 @@ public class Pointer : MonoBehaviour {
 					if (lastData != null) {
 						if (System.Object.ReferenceEquals (lastData.target, go) != true) {
 							evtData.eventType = EventType.OnPointerExit;
+							evtData.target = lastData.target;
 							ApplyEvent (evtData, false);
+							evtData.target = go;
 
 							evtData.eventType = EventType.OnPointerEnter;
 							ApplyEvent (evtData);
