@@ -55,9 +55,7 @@ public class MenuTests : World
         foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "ads")))
             File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
         File.WriteAllText(Path.Combine(dir, "ads.txt"), list);
-        int port = (int)typeof(World).GetMethod("FreePort", Any).Invoke(null, null);
-        typeof(World).GetField("server", Any).SetValue(this, StandInServer.Start(port, Path.GetTempFileName(), dir));
-        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);
+        ServerUp(dir);
     }
 
     [Fact]
@@ -206,7 +204,7 @@ public class MenuTests : World
         Assert.Equal(1, closed);
         Assert.False(Active(Ads));
 
-        AdServer("com.borogames.coordinates | puzzle.png\nnonsense\n | chess.png\ncom.example.x | a | b | c\r\ncom.example.chess | chess.png\n");
+        AdServer(AdsField("gameStoreID") + " | puzzle.png\nnonsense\n | chess.png\ncom.example.x | a | b | c\r\ncom.example.chess | chess.png\n");
         NewAdList();
         ShowAd(true, () => closed++);
         Engine.Run(1);

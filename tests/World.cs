@@ -53,11 +53,11 @@ public abstract class World : IDisposable
         Engine.Run(8f);
     }
 
-    protected void ServerUp()
+    protected void ServerUp(string adsFolder = null)
     {
         scoresFile = Path.GetTempFileName();
         int port = FreePort();
-        server = StandInServer.Start(port, scoresFile);
+        server = StandInServer.Start(port, scoresFile, adsFolder);
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);
     }
 
