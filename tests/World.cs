@@ -27,6 +27,9 @@ public abstract class World : IDisposable
         Languages.SetLanguage(SystemLanguage.English);
         Engine.Reset(prefsFile);
         typeof(Languages).GetField("OnLanguageChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        foreach (string field in new[] { "fullGameList", "isDownloadRun", "customCallback" })
+            typeof(AdsManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        AudioListener.pause = false;
         HighScore.scores.Clear();
         HighScore.localScores = HighScore.defaultScores;
         GameButton.targets = new List<GameButton>();

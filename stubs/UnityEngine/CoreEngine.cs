@@ -27,6 +27,9 @@ namespace UnityEngine
 
 		public static bool QuitRequested { get; internal set; }
 
+		// How long an asynchronous scene load takes in simulated time (0: loaded by the next frame).
+		public static float SceneLoadSeconds;
+
 		// Script exceptions are logged and the frame goes on, as in Unity; they are also kept here.
 		public static readonly List<Exception> Exceptions = new List<Exception>();
 
@@ -58,6 +61,7 @@ namespace UnityEngine
 			routines.Clear();
 			invokes.Clear();
 			Exceptions.Clear();
+			SceneLoadSeconds = 0f;
 			constructing = null;
 			building = 0;
 			inEndOfFrame = false;
@@ -132,11 +136,10 @@ namespace UnityEngine
 		{
 			foreach (SceneLoad op in sceneLoads.ToArray())
 			{
-				if (!op.allowSceneActivation)
-				{
-					op.progress = 0.9f;
+				if (op.progress < 0.9f)
+					op.progress = SceneLoadSeconds > 0f ? Mathf.Min(0.9f, op.progress + 0.9f * Time.unscaledDeltaTime / SceneLoadSeconds) : 0.9f;
+				if (!op.allowSceneActivation || op.progress < 0.9f)
 					continue;
-				}
 				sceneLoads.Remove(op);
 				LoadScene(op.index);
 				op.progress = 1f;
