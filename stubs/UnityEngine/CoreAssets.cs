@@ -22,16 +22,12 @@ namespace UnityEngine
 			return asset;
 		}
 
-		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
-
 		public static Object GetBuiltinResource(Type type, string path)
 		{
 			Object o = (Object)Activator.CreateInstance(type);
 			o.name = Path.GetFileNameWithoutExtension(path);
 			return o;
 		}
-
-		public static T GetBuiltinResource<T>(string path) where T : Object { return (T)GetBuiltinResource(typeof(T), path); }
 
 		// Every live object of that type, inactive ones and assets included.
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object
@@ -47,11 +43,7 @@ namespace UnityEngine
 	{
 		readonly byte[] data;
 
-		public TextAsset() : this(string.Empty) { }
-		public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text); }
 		internal TextAsset(byte[] bytes) { data = bytes; }
-
-		public byte[] bytes { get { return data; } }
 
 		public string text
 		{
@@ -61,8 +53,6 @@ namespace UnityEngine
 				return Encoding.UTF8.GetString(data, bom, data.Length - bom);
 			}
 		}
-
-		public override string ToString() { return text; }
 	}
 
 	public class Font : Object
@@ -147,7 +137,6 @@ namespace UnityEngine
 		public Material(Shader shader) { this.shader = shader; }
 
 		public Shader shader { get; set; }
-		public Color color { get; set; } = Color.white;
 		public Vector2 mainTextureOffset { get; set; }
 
 		public void SetFloat(string name, float value) { floats[name] = value; }

@@ -60,7 +60,6 @@ namespace UnityEngine
 		public void StopAllCoroutines() { Engine.StopRoutines(this); }
 
 		// Invokes run on game time by method name; they end with CancelInvoke or the behaviour's destruction.
-		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { Engine.CancelInvokes(this, null); }
 		public void CancelInvoke(string methodName) { Engine.CancelInvokes(this, methodName); }
@@ -74,19 +73,11 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal readonly float seconds;
-
-		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
-
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
 		internal object wait;
-		internal float until;
 		internal int frame;
 		internal bool done, endOfFrame;
 
@@ -122,38 +113,10 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return predicate(); } }
 	}
 
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
-		Action<AsyncOperation> handlers;
-
 		public bool isDone { get; protected internal set; }
 		public float progress { get; protected internal set; }
 		public bool allowSceneActivation { get; set; } = true;
-
-		// A handler added after completion is called at once.
-		public event Action<AsyncOperation> completed
-		{
-			add
-			{
-				if (isDone) value(this);
-				else handlers += value;
-			}
-			remove { handlers -= value; }
-		}
-
-		protected internal void InvokeCompleted()
-		{
-			Action<AsyncOperation> h = handlers;
-			handlers = null;
-			if (h != null) h(this);
-		}
 	}
 }

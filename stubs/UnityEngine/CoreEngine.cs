@@ -144,7 +144,6 @@ namespace UnityEngine
 				LoadScene(op.index);
 				op.progress = 1f;
 				op.isDone = true;
-				op.InvokeCompleted();
 			}
 		}
 
@@ -347,7 +346,6 @@ namespace UnityEngine
 			c.frame = Time.frameCount;
 			c.endOfFrame = w is WaitForEndOfFrame;
 			if (c.endOfFrame && inEndOfFrame) c.frame++;
-			if (w is WaitForSeconds) c.until = Time.time + ((WaitForSeconds)w).seconds;
 			if (w is IEnumerator && !(w is CustomYieldInstruction)) w = StartRoutine(c.owner, (IEnumerator)w);
 			c.wait = w;
 		}
@@ -356,7 +354,6 @@ namespace UnityEngine
 		{
 			if (c.frame >= Time.frameCount) return false;
 			object w = c.wait;
-			if (w is WaitForSeconds) return Time.time >= c.until;
 			if (w is CustomYieldInstruction) return !((CustomYieldInstruction)w).keepWaiting;
 			if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
 			if (w is Coroutine) return ((Coroutine)w).done;
@@ -442,12 +439,6 @@ namespace UnityEngine.SceneManagement
 		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
 		{
 			return Engine.QueueScene(sceneBuildIndex);
-		}
-
-		// As in Unity, the load happens at the start of the next frame.
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-		{
-			Engine.QueueScene(sceneBuildIndex);
 		}
 	}
 }

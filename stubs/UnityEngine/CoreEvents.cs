@@ -13,7 +13,6 @@ namespace UnityEngine.Events
 		readonly List<Delegate> calls = new List<Delegate>();
 
 		protected void Add(Delegate call) { calls.Add(call); }
-		protected void Remove(Delegate call) { calls.Remove(call); }
 
 		public void RemoveAllListeners() { calls.Clear(); }
 
@@ -24,7 +23,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 
 		public void Invoke()
 		{
@@ -35,7 +33,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 
 		public void Invoke(T0 arg0)
 		{
@@ -46,7 +43,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
 
 		public void Invoke(T0 arg0, T1 arg1)
 		{

@@ -29,8 +29,6 @@ namespace UnityEngine
 			set { NameOwner.objectName = value; }
 		}
 
-		public int GetInstanceID() { return id; }
-
 		static bool IsNull(Object o) { return (object)o == null || o.destroyed; }
 
 		// A destroyed object compares equal to null, as in Unity.
@@ -76,16 +74,6 @@ namespace UnityEngine
 		{
 			GameObject go = target is Component ? ((Component)target).gameObject : target as GameObject;
 			if (go) go.keep = true;
-		}
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			foreach (T o in Resources.FindObjectsOfTypeAll<T>())
-			{
-				GameObject g = o is Component ? (o as Component).gameObject : o as GameObject;
-				if (g == null || g.activeInHierarchy) return o;
-			}
-			return null;
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
@@ -180,8 +168,6 @@ namespace UnityEngine
 		public int layer;
 		public string tag = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -189,7 +175,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return rect; } }
-		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return active; } }
 
 		public bool activeInHierarchy
@@ -272,8 +257,6 @@ namespace UnityEngine
 				if (includeInactive || child.gameObject.active) child.gameObject.Collect(list, includeInactive, true);
 		}
 
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			if (!Deliver(methodName, value, false) && options == SendMessageOptions.RequireReceiver)
@@ -331,15 +314,8 @@ namespace UnityEngine
 		internal override Object NameOwner { get { return gameObject ?? (Object)this; } }
 
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
-
-		public void SendMessage(string methodName, SendMessageOptions options) { gameObject.SendMessage(methodName, options); }
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { gameObject.BroadcastMessage(methodName, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.BroadcastMessage(methodName, value, options); }
 
 		// OnDisable (if enabled) and OnDestroy (if awoken) first; the Transform goes only with its object.
 		internal override void DestroyNow()

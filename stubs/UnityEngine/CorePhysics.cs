@@ -25,8 +25,6 @@ namespace UnityEngine
 			set { fixedAspect = value; }
 		}
 
-		public void ResetAspect() { fixedAspect = null; }
-
 		// Enabled cameras on active objects.
 		public static Camera[] allCameras
 		{
@@ -39,16 +37,6 @@ namespace UnityEngine
 					if (c != null && c.isActiveAndEnabled) list.Add(c);
 				}
 				return list.ToArray();
-			}
-		}
-
-		public static Camera main
-		{
-			get
-			{
-				foreach (Camera c in allCameras)
-					if (c.gameObject.tag == "MainCamera") return c;
-				return null;
 			}
 		}
 
@@ -112,8 +100,6 @@ namespace UnityEngine
 		public Collider2D collider;
 		public Vector2 point;
 		public float distance;
-
-		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
 	}
 
 	public static class Physics

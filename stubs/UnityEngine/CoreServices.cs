@@ -97,7 +97,6 @@ namespace UnityEngine
 		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
 		public static void Log(object message) { System.Console.Error.WriteLine(Text(message)); }
-		public static void LogWarning(object message) { System.Console.Error.WriteLine("Warning: " + Text(message)); }
 		public static void LogError(object message) { System.Console.Error.WriteLine("Error: " + Text(message)); }
 		public static void LogException(Exception exception) { System.Console.Error.WriteLine("Exception: " + exception); }
 	}
@@ -152,9 +151,6 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 		public static void SetInt(string key, int value) { Data[key] = value; }
 		public static void SetString(string key, string value) { Data[key] = value ?? string.Empty; }
-		public static bool HasKey(string key) { return Data.ContainsKey(key); }
-		public static void DeleteKey(string key) { Data.Remove(key); }
-		public static void DeleteAll() { Data.Clear(); }
 
 		public static void Save()
 		{
@@ -207,7 +203,6 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get; set; }
 		public static bool simulateMouseWithTouches { get; set; } = true;
 		public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
-		public static int touchCount { get { return touchList.Length; } }
 
 		public static bool GetMouseButton(int button) { return now[button]; }
 		public static bool GetMouseButtonDown(int button) { return now[button] && !before[button]; }

@@ -55,12 +55,6 @@ namespace UnityEngine
 			return new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
 		}
 
-		public Transform parent
-		{
-			get { return parentT; }
-			set { SetParent(value, true); }
-		}
-
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 
@@ -106,8 +100,6 @@ namespace UnityEngine
 			return t;
 		}
 
-		public int GetSiblingIndex() { return parentT == null ? 0 : parentT.children.IndexOf(this); }
-
 		public void SetSiblingIndex(int index)
 		{
 			if (parentT == null) return;
@@ -136,15 +128,6 @@ namespace UnityEngine
 		{
 			get { return localPosition; }
 			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-		}
-
-		public Rect rect
-		{
-			get
-			{
-				Vector2 s = sizeDelta;
-				return new Rect(-pivot.x * s.x, -pivot.y * s.y, s.x, s.y);
-			}
 		}
 
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)

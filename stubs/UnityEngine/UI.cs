@@ -44,7 +44,6 @@ namespace UnityEngine.UI
         public FillMethod fillMethod = FillMethod.Radial360;
         public int fillOrigin;
         public bool fillClockwise = true;
-        public bool preserveAspect;
         float amount = 1f;
 
         public float fillAmount
@@ -70,7 +69,6 @@ namespace UnityEngine.UI
         public int resizeTextMinSize = 10;
         public int resizeTextMaxSize = 40;
         public bool alignByGeometry;
-        public bool supportRichText = true;
     }
 
     public class Shadow : MonoBehaviour
@@ -92,7 +90,6 @@ namespace UnityEngine.UI
         public ScaleMode uiScaleMode;
         public ScreenMatchMode screenMatchMode;
         public Vector2 referenceResolution = new Vector2(800f, 600f);
-        public float matchWidthOrHeight;
     }
 
     public class GraphicRaycaster : MonoBehaviour
@@ -168,11 +165,6 @@ namespace UnityEngine.EventSystems
         {
             this.eventSystem = eventSystem;
         }
-
-        public GameObject selectedObject
-        {
-            get { return eventSystem != null ? eventSystem.currentSelectedGameObject : null; }
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -180,8 +172,6 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
-
-        public Vector2 position;
     }
 
     public class EventSystem : MonoBehaviour

@@ -109,11 +109,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public Sprite image;
-
-            public OptionData()
-            {
-            }
 
             public OptionData(string text)
             {
@@ -139,11 +134,6 @@ namespace UnityEngine.UI
                 index = value;
                 onValueChanged.Invoke(value);
             }
-        }
-
-        public void AddOptions(List<string> texts)
-        {
-            foreach (string t in texts) options.Add(new OptionData(t));
         }
     }
 

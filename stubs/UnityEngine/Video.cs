@@ -63,7 +63,6 @@ namespace UnityEngine.Video
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
         public double time { get; set; }
-        public double length { get { return Length; } }
         public float frameRate { get { return 30f; } }
         public ulong frameCount { get { return (ulong)(Length * frameRate); } }
         public Texture texture { get { return targetTexture; } }
@@ -73,21 +72,9 @@ namespace UnityEngine.Video
             audioTargets[trackIndex] = source;
         }
 
-        public AudioSource GetTargetAudioSource(ushort trackIndex)
-        {
-            AudioSource s;
-            return audioTargets.TryGetValue(trackIndex, out s) ? s : null;
-        }
-
         public void EnableAudioTrack(ushort trackIndex, bool enabled)
         {
             audioTracks[trackIndex] = enabled;
-        }
-
-        public bool IsAudioTrackEnabled(ushort trackIndex)
-        {
-            bool on;
-            return audioTracks.TryGetValue(trackIndex, out on) && on;
         }
 
         // The answer is taken on a later frame: prepareCompleted, or errorReceived with the reason.
@@ -123,11 +110,6 @@ namespace UnityEngine.Video
             if (isPlaying) return;
             isPlaying = true;
             startPending = true;
-        }
-
-        public void Pause()
-        {
-            isPlaying = false;
         }
 
         public void Stop()

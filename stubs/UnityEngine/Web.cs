@@ -123,14 +123,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         public byte[] data { get; internal set; }
         public string text { get { return data != null ? Encoding.UTF8.GetString(data) : null; } }
-
-        public void Dispose()
-        {
-        }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
@@ -187,7 +183,6 @@ namespace UnityEngine.Networking
             isDone = true;
             operation.progress = 1f;
             operation.isDone = true;
-            operation.InvokeCompleted();
         }
 
         public void Dispose()
