@@ -55,6 +55,7 @@ public static class Scenes
         Begin();
         Camera camera = AddCamera();
         camera.gameObject.AddComponent<CameraAspect>().targetCameras = new List<Camera> { camera };
+        camera.gameObject.AddComponent<Pointer>().ignoredCameras = new List<Camera>();
         camera.gameObject.AddComponent<Adjument>().effectShader = Shader.Find("Hidden/Adjustment");
         camera.gameObject.AddComponent<BlurEffect>().effectShader = Shader.Find("Hidden/Blur");
 

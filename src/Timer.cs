@@ -2,8 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The countdown bar: Value 1 is full and 0 is empty. Without a fill set, the first Image found
-/// in the children (or on this object) is used.
+/// The countdown bar: Value 1 is full and 0 is empty.
 /// </summary>
 public class Timer : MonoBehaviour
 {
@@ -16,8 +15,6 @@ public class Timer : MonoBehaviour
 		set
 		{
 			_value = value;
-			if (fill == null)
-				fill = GetComponentInChildren<Image>();
 			fill.fillAmount = value;
 		}
 	}

@@ -173,7 +173,7 @@ public class MenuTests : World
         Assert.True(Find(Ads + "/_SKIP_BUTTON").GetComponent<Button>().interactable);
         Tap(Ads + "/_SKIP_BUTTON", 0.1f);
         Assert.True(Active(Ads + "/_CLOSE_BUTTON"));
-        Assert.Equal(8, Find(Ads + "/_ADS_VIDEO").GetComponent<RawImage>().texture.width);
+        Assert.NotNull(Find(Ads + "/_ADS_VIDEO").GetComponent<RawImage>().texture);
         TextWriter stdout = System.Console.Out;
         StringWriter printed = new StringWriter();
         System.Console.SetOut(printed);

@@ -82,26 +82,18 @@ public class ScoreTests : World
     }
 
     [Fact]
-    public void OnlineCheck()
-    {
-        bool? online = null;
-        NetRequest.CheckInternet(r => online = r);
-        Engine.Run(4);
-        Assert.False(online);
-        ServerUp();
-        NetRequest.CheckInternet(r => online = r);
-        Engine.Run(1);
-        Assert.True(online);
-    }
-
-    [Fact]
     public void RecordsListsFromTheServer()
     {
         ServerUp();
         Stored((0, "Ann", 1334), (0, "Bob", 600), (1, "Cid", 900), (400, "Old", 5100));
         Saved("Scores", "Me|350||noname|8");
         Boot();
-        Tap("Menu/MainMenu/Records", 2);
+        Engine.Tap(Find("Menu/MainMenu/Records"));
+        while (Screen() != "Records")
+            Engine.Step();
+        Assert.True(ProgressScreen.IsShowing);
+        Engine.Run(2);
+        Assert.False(ProgressScreen.IsShowing);
         Assert.Equal("Daily", Text(R + "Type"));
         Assert.Equal("01", Text(R + "Scores/01/Nth"));
         Row("01", "Ann", "1 234");

@@ -24,9 +24,9 @@ public abstract class World : IDisposable
     protected World()
     {
         ServerDown();
+        typeof(Languages).GetField("OnLanguageChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Languages.SetLanguage(SystemLanguage.English);
         Engine.Reset(prefsFile);
-        typeof(Languages).GetField("OnLanguageChanged", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         foreach (string field in new[] { "fullGameList", "isDownloadRun", "customCallback" })
             typeof(AdsManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         AudioListener.pause = false;
@@ -47,6 +47,7 @@ public abstract class World : IDisposable
         if (server != null)
             server.StopAsync().Wait();
         HttpClient.DefaultProxy = new WebProxy();
+        File.Delete(prefsFile);
     }
 
     // Scene 0 to the main menu: the intro, the load behind the progress screen, Menu's start.

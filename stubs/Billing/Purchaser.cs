@@ -2,12 +2,13 @@
 // Every purchase is answered unpaid and no product is owned; only a test's own call can mark one owned.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("Tests")]
 
 public class PurchaseResult
 {
     public bool isSuccess;
-    public string id;
-    public string message;
 }
 
 public static class Purchaser
@@ -21,11 +22,11 @@ public static class Purchaser
 
     public static void Buy(string id, Action<PurchaseResult> callBack)
     {
-        callBack(new PurchaseResult { isSuccess = false, id = id, message = "No store in this build: purchase not paid." });
+        callBack(new PurchaseResult { isSuccess = false });
     }
 
     // Tests only: marks a product owned (true) or not owned again (false), as a finished purchase or a refund would.
-    public static void SetOwnedForTest(string id, bool isOwned)
+    internal static void SetOwnedForTest(string id, bool isOwned)
     {
         if (isOwned) owned.Add(id);
         else owned.Remove(id);
