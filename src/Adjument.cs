@@ -31,9 +31,9 @@ public class Adjument : MonoBehaviour
 
     private void OnEnable()
     {
-        // Material is created before the shader check, so a missing shader reaches the Material
-        // constructor; keeping this order matters for existing behaviour.
-        if (material == null)
+        // Material is made only when a shader is assigned; without one the check below disables
+        // the component.
+        if (material == null && effectShader != null)
         {
             material = new Material(effectShader);
         }
@@ -59,6 +59,13 @@ public class Adjument : MonoBehaviour
             this.enabled = false;
             return;
         }
+    }
+
+    // The material made at run time goes with the component.
+    private void OnDestroy()
+    {
+        if (material != null)
+            Destroy(material);
     }
 
     /// <summary>

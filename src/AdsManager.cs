@@ -168,6 +168,8 @@ public class AdsManager : MonoBehaviour
 			GameObject.DontDestroyOnLoad (go);
 			videoAudio = go.AddComponent<AudioSource> ();
 			videoAudio.spatialBlend = 0f;
+			// The ad pauses the game's sounds through the listener; its own video keeps its sound.
+			videoAudio.ignoreListenerPause = true;
 			instance = go.AddComponent<AdsManager>();
 			GameObject canvasGameObject = new GameObject("_ADS_CANVAS");
 			canvasGameObject.transform.SetParent(go.transform, false);
@@ -571,6 +573,8 @@ public class AdsManager : MonoBehaviour
 
 			yield return StartCoroutine (Download(adsImagePath, result, 4f));
 			if (result.isSucces) {
+				if (adsTexture != null)
+					Destroy (adsTexture);
 				adsTexture = result.www.texture;
 			} else {
 				OnCustomError ("AdsImg Download Error!"); 

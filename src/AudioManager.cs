@@ -22,9 +22,10 @@ public class AudioManager : MonoBehaviour {
     bool isFocus = true;
     public AudioManager()
     {
-        // The constructor sets the static instance, which also runs when Unity creates the
-        // component.
-        instance = this;
+        // The constructor sets the static instance when none is alive, which also runs when Unity
+        // creates the component; a later manager then destroys itself in OnEnable.
+        if (instance == null)
+            instance = this;
     }
     private void OnValidate()
     {
@@ -112,9 +113,13 @@ public class AudioManager : MonoBehaviour {
 				if (s.audioSource.isActiveAndEnabled)
 				{
 					// A paused sound reports not playing, so the pause flag is checked to keep it
-					// from being deleted. Delete removes the entry from currentSounds.
+					// from being deleted. Delete removes the entry from currentSounds, so the index
+					// is stepped back.
 					if(!s.IsPlaying && !s.IsPaused)
+					{
 						s.Delete();
+						i--;
+					}
 				}
 			}
 			else

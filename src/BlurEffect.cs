@@ -21,9 +21,10 @@ public class BlurEffect : MonoBehaviour
 
     private void OnEnable()
     {
-        if (material == null)
+        if (material == null && effectShader != null)
         {
-            // Material is created before the shader check runs below.
+            // Made only when a shader is assigned; the shader check below disables the component
+            // without one.
             material = new Material(effectShader);
         }
 
@@ -46,6 +47,13 @@ public class BlurEffect : MonoBehaviour
             this.enabled = false;
             return;
         }
+    }
+
+    // The material made at run time goes with the component.
+    private void OnDestroy()
+    {
+        if (material != null)
+            Destroy(material);
     }
 
     private void OnRenderImage(RenderTexture src, RenderTexture des)

@@ -410,8 +410,8 @@ public class Console : MonoBehaviour
         logObj.SetParent(group.transform, (int)LogAligment % 2 == 0 ? false : true);
 
         // Oldest entry is dropped before adding, keeping at most maxLog entries; with maxLog at
-        // zero or below, each call still removes one entry and then adds one, so one line stays.
-        if (currentLogs.Count >= maxLog)
+        // zero or below, each call removes the entry there is and then adds one, so one line stays.
+        if (currentLogs.Count >= maxLog && currentLogs.Count > 0)
         {
             currentLogs[0].Delete();
             currentLogs.RemoveAt(0);
@@ -445,7 +445,7 @@ public class Console : MonoBehaviour
         logObj.text.text = val;
         logObj.SetParent(group.transform, (int)LogAligment % 2 == 0 ? false : true);
 
-        if (currentLogs.Count >= maxLog)
+        if (currentLogs.Count >= maxLog && currentLogs.Count > 0)
         {
             currentLogs[0].Delete();
             currentLogs.RemoveAt(0);
@@ -656,6 +656,7 @@ public class Console : MonoBehaviour
         {
             text.font = Console.FontFamily;
             text.color = Console.FontColor;
+            bgImage.rectTransform.sizeDelta = new Vector2(0.0f, Console._logSize);
             text.rectTransform.sizeDelta = new Vector2(-Console._logSize / 5.0f, -Console._logSize / 10.0f);
             text.rectTransform.anchoredPosition = new Vector2(0.0f, 0.0f);
 

@@ -191,6 +191,7 @@ public class Game : MonoBehaviour
 				gameMusic.SetClip(musicClips[currentMusicIndex]);
 				NextClip = false;
 			}
+			lastTime = gameMusic.audioSource.time;
 		}
 
 		if (Rotate)

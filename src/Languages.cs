@@ -103,12 +103,17 @@ public class Languages : MonoBehaviour
     }
 
     /// <summary>
-    /// The text is filled at once and again on each later language change.
+    /// The text is filled at once and again on each later language change, until the label is
+    /// destroyed.
     /// </summary>
     public void Awake()
     {
         OnChanged();
         OnLanguageChanged += OnChanged;
+    }
+    public void OnDestroy()
+    {
+        OnLanguageChanged -= OnChanged;
     }
     public void OnChanged()
     {

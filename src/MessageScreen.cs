@@ -789,9 +789,9 @@ public class MessageScreen : MonoBehaviour
 		_show = true;
 
 		instance.StopAllCoroutines();
-		// The focused object is captured before activation. Hide restores it, returning focus to
-		// whatever had it before the message opened.
-		lastSelected = EventSystem.current.currentSelectedGameObject;
+		// The focused object is captured before activation, unless a message is already up. Hide
+		// restores it, returning focus to whatever had it before the first message opened.
+		if (!go.activeSelf) lastSelected = EventSystem.current.currentSelectedGameObject;
 
 		go.SetActive(true);
 

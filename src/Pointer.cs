@@ -309,42 +309,36 @@ public class Pointer : MonoBehaviour {
 
 		EventData evtData = new EventData (id, cType, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb);
 
-		// Each pressed or released button sends its own event from the same data object, whose
-		// type is overwritten each time.
+		// Each pressed or released button sends its own event with data of its own, so the stored
+		// down and up events keep their type.
 		if (Input.GetMouseButtonDown (0))
 		{
-			evtData.eventType = EventType.OnPointerDown;
-			ApplyEvent (evtData,true);
+			ApplyEvent (new EventData (id, EventType.OnPointerDown, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
 		}
 
 		if (Input.GetMouseButtonDown (1))
 		{
-			evtData.eventType = EventType.OnPointerDown;
-			ApplyEvent (evtData,true);
+			ApplyEvent (new EventData (id, EventType.OnPointerDown, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
 		}
 
 		if (Input.GetMouseButtonDown (2))
 		{
-			evtData.eventType = EventType.OnPointerDown;
-			ApplyEvent (evtData,true);
+			ApplyEvent (new EventData (id, EventType.OnPointerDown, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
 		}
 
 		if (Input.GetMouseButtonUp (0))
 		{
-			evtData.eventType = EventType.OnPointerUp;
-			ApplyEvent (evtData,true);
+			ApplyEvent (new EventData (id, EventType.OnPointerUp, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
 		}
 
 		if (Input.GetMouseButtonUp (1))
 		{
-			evtData.eventType = EventType.OnPointerUp;
-			ApplyEvent (evtData,true);
+			ApplyEvent (new EventData (id, EventType.OnPointerUp, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
 		}
 
 		if (Input.GetMouseButtonUp (2))
 		{
-			evtData.eventType = EventType.OnPointerUp;
-			ApplyEvent (evtData,true);
+			ApplyEvent (new EventData (id, EventType.OnPointerUp, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
 		}
 
 
@@ -448,9 +442,8 @@ public class Pointer : MonoBehaviour {
 			
 			if(go)
 			{
-				// Unlike the mouse path, depth is taken from the object's pivot, not the hit
-				// point.
-				Vector3 dir = go.transform.position - evtCamera.transform.position;
+				// As on the mouse path, depth is taken from the hit point.
+				Vector3 dir = zero - evtCamera.transform.position;
 				float angle = Vector3.Angle(evtCamera.transform.forward, dir);
 				
 				tpos.z = Mathf.Abs( Mathf.Cos( angle * Mathf.Deg2Rad) * dir.magnitude );
@@ -486,13 +479,11 @@ public class Pointer : MonoBehaviour {
 			EventData evtData = new EventData (id, cType, tpos, worldTouchPosition, go, evtCamera, zero, delta, deltaw, _touchData: touch);
 			if (touch.phase == TouchPhase.Began)
 			{
-				evtData.eventType = EventType.OnPointerDown;
-				ApplyEvent (evtData,true);
+				ApplyEvent (new EventData (id, EventType.OnPointerDown, tpos, worldTouchPosition, go, evtCamera, zero, delta, deltaw, _touchData: touch), true);
 			}
 			if (touch.phase == TouchPhase.Ended)
 			{
-				evtData.eventType = EventType.OnPointerUp;
-				ApplyEvent (evtData,true);
+				ApplyEvent (new EventData (id, EventType.OnPointerUp, tpos, worldTouchPosition, go, evtCamera, zero, delta, deltaw, _touchData: touch), true);
 			}
 
 
@@ -515,7 +506,7 @@ public class Pointer : MonoBehaviour {
 				} 
 			} else {
 				// Enter and hover for a touch happen only while it stays or moves, not in the
-				// frame it begins or ends.
+				// frame it begins or ends; the frame it ends sends the exit.
 				if (touch.phase == TouchPhase.Stationary || touch.phase == TouchPhase.Moved) {
 
 					if (lastData != null) {
@@ -535,6 +526,10 @@ public class Pointer : MonoBehaviour {
 						evtData.eventType = EventType.OnPointerEnter;
 						ApplyEvent (evtData);
 					}
+				} else if (touch.phase == TouchPhase.Ended && lastData != null && lastData.target != null) {
+					evtData.eventType = EventType.OnPointerExit;
+					evtData.target = lastData.target;
+					ApplyEvent (evtData, false);
 				}
 			}
 

@@ -24,9 +24,9 @@ public class TextStyle
 			MinFitSize = _target.resizeTextMinSize;
 			MaxFitSize = _target.resizeTextMaxSize;
 
-			// The typed lookup can return an Outline as well, since Outline derives from Shadow,
-			// so the loop below settles each by exact type name.
-			Shadow sTemp = _target.gameObject.GetComponent<Shadow>();
+			// Both are looked up by exact type name, since Outline derives from Shadow and a typed
+			// lookup of Shadow can return an Outline.
+			Shadow sTemp = (_target.gameObject.GetComponent("Shadow")) as Shadow;
 			Outline oTemp = (_target.gameObject.GetComponent("Outline")) as Outline;
 			
 			Component[] all = _target.GetComponents<Component>();
@@ -84,7 +84,7 @@ public class TextStyle
 		_target.resizeTextMaxSize = MaxFitSize;
 		
 		Component[] all = _target.GetComponents<Component>();
-		Shadow sTemp = _target.gameObject.GetComponent<Shadow>();
+		Shadow sTemp = (_target.gameObject.GetComponent("Shadow")) as Shadow;
 		Outline oTemp = (_target.gameObject.GetComponent("Outline")) as Outline;
 		foreach(var c in all)
 		{

@@ -130,8 +130,12 @@ public class MenuTests : World
     {
         Boot();
         Assert.Equal("Grid reaction", Text("Menu/MainMenu/Title"));
+        UnityEngine.Object.Destroy(Find("Menu/MainMenu/Exit"));
+        Engine.Step();
         Languages.SetLanguage(SystemLanguage.Hungarian);
         Assert.Equal("Rácsreakció", Text("Menu/MainMenu/Title"));
+        Assert.Equal("Reklámok kikapcsolása", Text("Menu/MainMenu/BuyNoAds/Text"));
+        Assert.Equal((int)SystemLanguage.Hungarian, PlayerPrefs.GetInt("Language", 0));
         Tap("Menu/MainMenu/Credits");
         Assert.Equal("Köszönjük, hogy játszol!", Text("Menu/Credits/Text"));
         Languages.SetLanguage(SystemLanguage.English);
@@ -171,6 +175,9 @@ public class MenuTests : World
         Assert.False(Active(Ads + "/_CLOSE_BUTTON"));
         Engine.Run(5);
         Assert.True(Find(Ads + "/_SKIP_BUTTON").GetComponent<Button>().interactable);
+        // The game's sounds are paused; the ad's video still has its sound.
+        Assert.True(AudioListener.pause);
+        Assert.True(((AudioSource)AdsField("videoAudio")).time > 3f);
         Tap(Ads + "/_SKIP_BUTTON", 0.1f);
         Assert.True(Active(Ads + "/_CLOSE_BUTTON"));
         Assert.NotNull(Find(Ads + "/_ADS_VIDEO").GetComponent<RawImage>().texture);

@@ -68,6 +68,17 @@ public class PartsTests : World
         Assert.NotNull(label.GetComponent<Outline>());
         Assert.Same(font, Find("_MESSAGE/_CONTENT/_MSG").GetComponent<Text>().font);
 
+        // An Outline is not taken for the Shadow.
+        Text outlined = new GameObject("Outlined").AddComponent<Text>();
+        outlined.gameObject.AddComponent<Outline>().effectDistance = new Vector2(2, 2);
+        TextStyle style = TextStyle.From(outlined);
+        Assert.Equal(new Vector2(2, 2), style.OutlineSize);
+        Assert.Equal(Vector2.zero, style.ShadowSize);
+        style.ShadowSize = new Vector2(1, -1);
+        style.SetTo(outlined);
+        Assert.Equal(new Vector2(2, 2), outlined.GetComponent<Outline>().effectDistance);
+        Assert.Equal(new Vector2(1, -1), outlined.GetComponents<Shadow>().Single(s => !(s is Outline)).effectDistance);
+
         Languages.SetLanguage(SystemLanguage.Hungarian);
         Assert.Equal("Igen,Nem,Mégse>Yes", box(MessageButtons.YesNoCancel, 1));
         Assert.Equal("Újra,Megszakít,Mégse>Abort", box(MessageButtons.RetryAbortCancel, 2));
@@ -154,6 +165,11 @@ public class PartsTests : World
             Assert.InRange(alpha, 0.4f, 0.6f);
             Engine.Run(1.1f);
             Assert.Empty(Lines());
+            Console.maxLog = 0;
+            Console.Log("only");
+            Console.Log("{0}", "last");
+            Engine.Step();
+            Assert.Equal(new[] { "last" }, Lines());
 
             Console.ShowFPS = true;
             Engine.Run(1f, 1f / 30f);
@@ -316,6 +332,7 @@ public class PartsTests : World
         mouse(a, false);
         mouse(a, false);
         mouse(a, true);
+        Assert.Equal("A", Pointer.GetEvents(0, Pointer.EventType.OnPointerDown).Single().target.name);
         mouse(a, false);
         Assert.Equal(new[] { "LExit:-", "A:Enter", "LEnter:A", "A:Hover", "LHover:A", "A:Down", "LDown:A", "A:Hover", "LHover:A",
             "A:Up", "LUp:A", "A:Hover", "LHover:A" }, log);
@@ -334,7 +351,7 @@ public class PartsTests : World
         touch(b, TouchPhase.Stationary);
         touch(b, TouchPhase.Moved);
         touch(b, TouchPhase.Ended);
-        Assert.Equal(new[] { "B:Down", "TDown:B", "B:Enter", "TEnter:B", "B:Hover", "THover:B", "B:Up", "TUp:B" }, log);
+        Assert.Equal(new[] { "B:Down", "TDown:B", "B:Enter", "TEnter:B", "B:Hover", "THover:B", "B:Up", "TUp:B", "B:Exit", "TExit:B" }, log);
         NoExceptions();
     }
 
@@ -367,6 +384,11 @@ public class PartsTests : World
             Engine.Run(1f);
             Assert.InRange(fog.mainTextureOffset.x, 0f, 1f);
         }
+
+        // With no shader the effects turn themselves off.
+        GameObject bare = new GameObject("Bare");
+        Assert.False(bare.AddComponent<Adjument>().enabled);
+        Assert.False(bare.AddComponent<BlurEffect>().enabled);
         NoExceptions();
     }
 }

@@ -29,6 +29,7 @@ public abstract class World : IDisposable
         Engine.Reset(prefsFile);
         foreach (string field in new[] { "fullGameList", "isDownloadRun", "customCallback" })
             typeof(AdsManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ((System.Collections.IList)typeof(Console).GetField("currentLogs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         AudioListener.pause = false;
         HighScore.scores.Clear();
         HighScore.localScores = HighScore.defaultScores;

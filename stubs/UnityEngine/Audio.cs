@@ -89,6 +89,7 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool mute;
+        public bool ignoreListenerPause;
         public bool loop;
         public bool bypassEffects;
         public float spatialBlend;
@@ -145,6 +146,12 @@ namespace UnityEngine
             paused = false;
         }
 
+        // The sound a VideoPlayer sends here moves the time on, unless the listener pause holds it.
+        internal void Feed(float dt)
+        {
+            if (!AudioListener.pause || ignoreListenerPause) position += dt;
+        }
+
         // A temporary object plays the clip and is destroyed once it ends.
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f)
         {
@@ -163,10 +170,9 @@ namespace UnityEngine
         static void Advance(float dt)
         {
             sources.RemoveAll(s => s == null);
-            if (AudioListener.pause) return;
             foreach (AudioSource s in sources.ToArray())
             {
-                if (!s.isPlaying || !s.isActiveAndEnabled) continue;
+                if (!s.isPlaying || !s.isActiveAndEnabled || AudioListener.pause && !s.ignoreListenerPause) continue;
                 float length = s.clip != null ? s.clip.length : 0f;
                 s.position += dt * Math.Abs(s.pitch);
                 if (s.position < length) continue;

@@ -134,7 +134,11 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 
-		public Material(Shader shader) { this.shader = shader; }
+		public Material(Shader shader)
+		{
+			if (shader == null) throw new ArgumentNullException("shader");
+			this.shader = shader;
+		}
 
 		public Shader shader { get; set; }
 		public Vector2 mainTextureOffset { get; set; }

@@ -301,6 +301,11 @@ namespace UnityEngine
 		}
 	}
 
+	public class MissingReferenceException : SystemException
+	{
+		public MissingReferenceException(string message) : base(message) { }
+	}
+
 	public class Component : Object
 	{
 		public Component()
@@ -313,7 +318,13 @@ namespace UnityEngine
 
 		internal override Object NameOwner { get { return gameObject ?? (Object)this; } }
 
-		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
+		// A destroyed component can't be asked, as in Unity.
+		public T GetComponent<T>()
+		{
+			if (destroyed) throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+			return gameObject.GetComponent<T>();
+		}
+
 		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Video): fetches the url over HTTP and plays a silent fixed-length video, draws nothing.
+// Stand-in for the Unity engine (UnityEngine.Video): fetches the url over HTTP and plays a fixed-length video whose sound only moves a target AudioSource's time on, draws nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine.Video
@@ -143,6 +143,10 @@ namespace UnityEngine.Video
             else if (isPlaying)
             {
                 time += dt;
+                bool on;
+                foreach (KeyValuePair<ushort, AudioSource> target in audioTargets)
+                    if (audioOutputMode == VideoAudioOutputMode.AudioSource && target.Value != null && audioTracks.TryGetValue(target.Key, out on) && on)
+                        target.Value.Feed(dt);
                 if (time >= Length)
                 {
                     if (isLooping) time -= Length;
