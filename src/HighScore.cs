@@ -360,9 +360,9 @@ public class HighScore : MonoBehaviour {
                 string[] args = res.DataString.Split(new string[] { "|" }, System.StringSplitOptions.None);
 
                 string hashStr = Decode(args[0]);
-                string eplaced = args[1];
+                string query = args[1];
 
-                string url = baseURL + "?" + eplaced + "&data=set" + hashStr + "|" + _data;
+                string url = baseURL + "?" + query + "&data=set" + hashStr + "|" + _data;
                 NetRequest.Download(url, (result) =>
                 {
                     if (result.isSuccess)

@@ -62,7 +62,7 @@ public class Languages : MonoBehaviour
     public static string GetRandom(string _id)
     {
         Init();
-        List<string> languages = new List<string>();
+        List<string> texts = new List<string>();
         for (int x = 0; x < table.LengthX; x++)
         {
             if (table.GetValue(x,0) == CurrentLanguage)
@@ -71,13 +71,13 @@ public class Languages : MonoBehaviour
                 {
                     if (table.GetValue(0, y).Contains(_id))
                     {
-                        languages.Add(table.GetValue(x, y));
+                        texts.Add(table.GetValue(x, y));
                     }
                 }
                 break;
             }
         }
-        return languages[UnityEngine.Random.Range(0, languages.Count)];
+        return texts[UnityEngine.Random.Range(0, texts.Count)];
     }
 
     /// <summary>

@@ -222,7 +222,7 @@ public class Pointer : MonoBehaviour {
 
 		var h2= Raycast2D(mouseRay);
 
-		Vector3 zero = new Vector3(0,0,0);
+		Vector3 hitPoint = new Vector3(0,0,0);
 
 		GameObject go = null;
 		GameObject h2go = null;
@@ -241,12 +241,12 @@ public class Pointer : MonoBehaviour {
 		if(h2go && !hitgo)
 		{
 			go = h2go;
-			zero = h2.point;
+			hitPoint = h2.point;
 		}
 		else if(hitgo && !h2go)
 		{
 			go = hitgo;
-			zero = hit.point;
+			hitPoint = hit.point;
 		}
 		else if (h2go && hitgo) 
 		{
@@ -254,12 +254,12 @@ public class Pointer : MonoBehaviour {
 			if(h2.distance < hit.distance)
 			{
 				go = h2go;
-				zero = h2.point;
+				hitPoint = h2.point;
 			}
 			else
 			{
 				go = hitgo;
-				zero = hit.point;
+				hitPoint = hit.point;
 			}
 		}
 
@@ -267,7 +267,7 @@ public class Pointer : MonoBehaviour {
 		{
 			// Projects the hit onto the view axis so ScreenToWorldPoint lands on the hit depth;
 			// for example 10 units away at 60 degrees gives z of 5.
-			Vector3 dir = zero - evtCamera.transform.position;
+			Vector3 dir = hitPoint - evtCamera.transform.position;
 			float angle = Vector3.Angle(evtCamera.transform.forward, dir);
 
 			mpos.z = Mathf.Abs( Mathf.Cos( angle * Mathf.Deg2Rad) * dir.magnitude );
@@ -307,38 +307,38 @@ public class Pointer : MonoBehaviour {
 			deltaw = lastData.worldPosition - worldMousePosition;
 		}
 
-		EventData evtData = new EventData (id, cType, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb);
+		EventData evtData = new EventData (id, cType, mpos, worldMousePosition, go, evtCamera, hitPoint, delta, deltaw, lb, rb, mb);
 
 		// Each pressed or released button sends its own event with data of its own, so the stored
 		// down and up events keep their type.
 		if (Input.GetMouseButtonDown (0))
 		{
-			ApplyEvent (new EventData (id, EventType.OnPointerDown, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
+			ApplyEvent (new EventData (id, EventType.OnPointerDown, mpos, worldMousePosition, go, evtCamera, hitPoint, delta, deltaw, lb, rb, mb), true);
 		}
 
 		if (Input.GetMouseButtonDown (1))
 		{
-			ApplyEvent (new EventData (id, EventType.OnPointerDown, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
+			ApplyEvent (new EventData (id, EventType.OnPointerDown, mpos, worldMousePosition, go, evtCamera, hitPoint, delta, deltaw, lb, rb, mb), true);
 		}
 
 		if (Input.GetMouseButtonDown (2))
 		{
-			ApplyEvent (new EventData (id, EventType.OnPointerDown, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
+			ApplyEvent (new EventData (id, EventType.OnPointerDown, mpos, worldMousePosition, go, evtCamera, hitPoint, delta, deltaw, lb, rb, mb), true);
 		}
 
 		if (Input.GetMouseButtonUp (0))
 		{
-			ApplyEvent (new EventData (id, EventType.OnPointerUp, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
+			ApplyEvent (new EventData (id, EventType.OnPointerUp, mpos, worldMousePosition, go, evtCamera, hitPoint, delta, deltaw, lb, rb, mb), true);
 		}
 
 		if (Input.GetMouseButtonUp (1))
 		{
-			ApplyEvent (new EventData (id, EventType.OnPointerUp, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
+			ApplyEvent (new EventData (id, EventType.OnPointerUp, mpos, worldMousePosition, go, evtCamera, hitPoint, delta, deltaw, lb, rb, mb), true);
 		}
 
 		if (Input.GetMouseButtonUp (2))
 		{
-			ApplyEvent (new EventData (id, EventType.OnPointerUp, mpos, worldMousePosition, go, evtCamera, zero, delta, deltaw, lb, rb, mb), true);
+			ApplyEvent (new EventData (id, EventType.OnPointerUp, mpos, worldMousePosition, go, evtCamera, hitPoint, delta, deltaw, lb, rb, mb), true);
 		}
 
 
@@ -400,7 +400,7 @@ public class Pointer : MonoBehaviour {
 
 			var h2= Raycast2D(mouseRay);
 			
-			Vector3 zero = new Vector3(0,0,0);
+			Vector3 hitPoint = new Vector3(0,0,0);
 			
 			GameObject go = null;
 			
@@ -419,31 +419,31 @@ public class Pointer : MonoBehaviour {
 			if(h2go && !hitgo)
 			{
 				go = h2go;
-				zero = h2.point;
+				hitPoint = h2.point;
 			}
 			else if(hitgo && !h2go)
 			{
 				go = hitgo;
-				zero = hit.point;
+				hitPoint = hit.point;
 			}
 			else if (h2go && hitgo) 
 			{
 				if(h2.distance < hit.distance)
 				{
 					go = h2go;
-					zero = h2.point;
+					hitPoint = h2.point;
 				}
 				else
 				{
 					go = hitgo;
-					zero = hit.point;
+					hitPoint = hit.point;
 				}
 			}
 			
 			if(go)
 			{
 				// As on the mouse path, depth is taken from the hit point.
-				Vector3 dir = zero - evtCamera.transform.position;
+				Vector3 dir = hitPoint - evtCamera.transform.position;
 				float angle = Vector3.Angle(evtCamera.transform.forward, dir);
 				
 				tpos.z = Mathf.Abs( Mathf.Cos( angle * Mathf.Deg2Rad) * dir.magnitude );
@@ -476,14 +476,14 @@ public class Pointer : MonoBehaviour {
 				deltaw = lastData.worldPosition - worldTouchPosition;
 			}
 
-			EventData evtData = new EventData (id, cType, tpos, worldTouchPosition, go, evtCamera, zero, delta, deltaw, _touchData: touch);
+			EventData evtData = new EventData (id, cType, tpos, worldTouchPosition, go, evtCamera, hitPoint, delta, deltaw, _touchData: touch);
 			if (touch.phase == TouchPhase.Began)
 			{
-				ApplyEvent (new EventData (id, EventType.OnPointerDown, tpos, worldTouchPosition, go, evtCamera, zero, delta, deltaw, _touchData: touch), true);
+				ApplyEvent (new EventData (id, EventType.OnPointerDown, tpos, worldTouchPosition, go, evtCamera, hitPoint, delta, deltaw, _touchData: touch), true);
 			}
 			if (touch.phase == TouchPhase.Ended)
 			{
-				ApplyEvent (new EventData (id, EventType.OnPointerUp, tpos, worldTouchPosition, go, evtCamera, zero, delta, deltaw, _touchData: touch), true);
+				ApplyEvent (new EventData (id, EventType.OnPointerUp, tpos, worldTouchPosition, go, evtCamera, hitPoint, delta, deltaw, _touchData: touch), true);
 			}
 
 
