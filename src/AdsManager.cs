@@ -183,7 +183,7 @@ public class AdsManager : MonoBehaviour
 			scaler.screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
 			scaler.referenceResolution = new Vector2(1000f, 1000f);
 
-			GraphicRaycaster graph = canvasGameObject.AddComponent<GraphicRaycaster>();
+			canvasGameObject.AddComponent<GraphicRaycaster>();
 
 			GameObject bgGO = new GameObject("_ADS_BG");
 			bgGO.transform.SetParent(canvasGameObject.transform, false);
@@ -381,7 +381,7 @@ public class AdsManager : MonoBehaviour
 				double l = player.clip.length;
 				remaingText.text = Mathf.Round((float)l - (float)player.time).ToString();
 			} else if (player.isPlaying) {
-				float d = (float)player.frameCount / (float)player.frameRate;
+				float d = (float)player.frameCount / player.frameRate;
 				remaingText.text = Mathf.Round(d - (float)player.time).ToString();
 			}
 
@@ -432,7 +432,7 @@ public class AdsManager : MonoBehaviour
 		}
 
 		targetImage.texture = adsTexture;
-		targetAspect.aspectRatio = (float)adsTexture.width / (float)adsTexture.height;
+		targetAspect.aspectRatio = (float)adsTexture.width / adsTexture.height;
 		targetImage.color = Color.white;
 
 		skip.interactable = false;
@@ -462,7 +462,7 @@ public class AdsManager : MonoBehaviour
 		prepareStart = -1f;
 
 		if (player.texture != null) {
-			targetAspect.aspectRatio = (float)player.texture.width / (float)player.texture.height;
+			targetAspect.aspectRatio = (float)player.texture.width / player.texture.height;
 			targetImage.texture = player.texture;
 		}
 

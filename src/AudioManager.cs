@@ -160,7 +160,7 @@ public class AudioManager : MonoBehaviour {
 		
 	public static void KillAllSounds()
 	{
-		KillAllSounds((AudioMixerGroup)null);
+		KillAllSounds(null);
 	}
 
 
@@ -300,8 +300,6 @@ public class AudioManager : MonoBehaviour {
 
 
             AudioManager.instance.currentSounds.Add(this);
-
-            MemberwiseClone();
 
 		}
 		

@@ -407,7 +407,7 @@ public class Console : MonoBehaviour
         logObj.text.text = val;
         // An odd enum value puts the newest entry last in the layout group, an even one puts it
         // first, so the newest line always sits nearest the anchored edge.
-        logObj.SetParent(group.transform, (int)LogAligment % 2 == 0 ? false : true);
+        logObj.SetParent(group.transform, (int)LogAligment % 2 != 0);
 
         // Oldest entry is dropped before adding, keeping at most maxLog entries; with maxLog at
         // zero or below, each call removes the entry there is and then adds one, so one line stays.
@@ -443,7 +443,7 @@ public class Console : MonoBehaviour
         LogObject logObj = new LogObject();
         string val = builder.ToString();
         logObj.text.text = val;
-        logObj.SetParent(group.transform, (int)LogAligment % 2 == 0 ? false : true);
+        logObj.SetParent(group.transform, (int)LogAligment % 2 != 0);
 
         if (currentLogs.Count >= maxLog && currentLogs.Count > 0)
         {
@@ -576,7 +576,7 @@ public class Console : MonoBehaviour
 
     static void OnTopBottomChanged()
     {
-        bool up = (int)LogAligment % 2 == 0 ? false : true;
+        bool up = (int)LogAligment % 2 != 0;
 
         for (int i = 0; i < currentLogs.Count; i++)
         {

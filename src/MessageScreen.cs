@@ -580,7 +580,6 @@ public class MessageScreen : MonoBehaviour
 	{
 		get
 		{
-			SystemLanguage s = Application.systemLanguage;
 			if (Languages.CurrentLanguage == "HU")
 			{
 				return _languages[ SystemLanguage.Hungarian ];
@@ -653,12 +652,7 @@ public class MessageScreen : MonoBehaviour
 		
 		// Focus is set two frames later, after the canvas has been activated and laid out. This
 		// makes the background the selected object.
-		Action a = ( ) => 
-		{
-			bgSel.Select();
-		};
-		
-		Extensions.Coroutines.CallFrameDelay(2, () => { a(); });
+		Extensions.Coroutines.CallFrameDelay(2, () => { bgSel.Select(); });
 		
 		Show( );
 	}
@@ -719,12 +713,7 @@ public class MessageScreen : MonoBehaviour
 			b1.onClick.AddListener( ( ) => { CustomClick( MessageCustomResult.Button1, _callBack ); } );
 		}
 
-		Action a = ( ) => 
-		{
-			EventSystem.current.SetSelectedGameObject( bg.gameObject );
-		};
-		
-		Extensions.Coroutines.CallFrameDelay(2, () => { a(); });
+		Extensions.Coroutines.CallFrameDelay(2, () => { EventSystem.current.SetSelectedGameObject( bg.gameObject ); });
 		
 		Show( );
 	}

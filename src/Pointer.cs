@@ -278,8 +278,6 @@ public class Pointer : MonoBehaviour {
 		// The mouse is always id 0; touches use finger id plus 1 so the two never collide.
 		int id = 0;
 
-		EventType cType = EventType.OnPointerHover;
-
 		EventData lastData = null;
 
 		bool lb = Input.GetMouseButton (0);
@@ -307,7 +305,7 @@ public class Pointer : MonoBehaviour {
 			deltaw = lastData.worldPosition - worldMousePosition;
 		}
 
-		EventData evtData = new EventData (id, cType, mpos, worldMousePosition, go, evtCamera, hitPoint, delta, deltaw, lb, rb, mb);
+		EventData evtData = new EventData (id, EventType.OnPointerHover, mpos, worldMousePosition, go, evtCamera, hitPoint, delta, deltaw, lb, rb, mb);
 
 		// Each pressed or released button sends its own event with data of its own, so the stored
 		// down and up events keep their type.
@@ -367,7 +365,7 @@ public class Pointer : MonoBehaviour {
 				}
 		} else {
 				if (lastData != null) {
-						if (System.Object.ReferenceEquals (lastData.target, go) != true) {
+						if (!System.Object.ReferenceEquals (lastData.target, go)) {
 							evtData.eventType = EventType.OnPointerExit;
 							evtData.target = lastData.target;
 							ApplyEvent (evtData, false);
@@ -453,8 +451,6 @@ public class Pointer : MonoBehaviour {
 			
 			int id = (touch.fingerId+1);
 			
-			EventType cType = EventType.OnPointerHover;
-
 			EventData lastData = null;
 			
 			for (int i = 0; i < lastEvents.Count; i++) {
@@ -476,7 +472,7 @@ public class Pointer : MonoBehaviour {
 				deltaw = lastData.worldPosition - worldTouchPosition;
 			}
 
-			EventData evtData = new EventData (id, cType, tpos, worldTouchPosition, go, evtCamera, hitPoint, delta, deltaw, _touchData: touch);
+			EventData evtData = new EventData (id, EventType.OnPointerHover, tpos, worldTouchPosition, go, evtCamera, hitPoint, delta, deltaw, _touchData: touch);
 			if (touch.phase == TouchPhase.Began)
 			{
 				ApplyEvent (new EventData (id, EventType.OnPointerDown, tpos, worldTouchPosition, go, evtCamera, hitPoint, delta, deltaw, _touchData: touch), true);
@@ -510,7 +506,7 @@ public class Pointer : MonoBehaviour {
 				if (touch.phase == TouchPhase.Stationary || touch.phase == TouchPhase.Moved) {
 
 					if (lastData != null) {
-						if (System.Object.ReferenceEquals (lastData.target, go) != true) {
+						if (!System.Object.ReferenceEquals (lastData.target, go)) {
 							evtData.eventType = EventType.OnPointerExit;
 							evtData.target = lastData.target;
 							ApplyEvent (evtData, false);

@@ -26,8 +26,8 @@ public class TextStyle
 
 			// Both are looked up by exact type name, since Outline derives from Shadow and a typed
 			// lookup of Shadow can return an Outline.
-			Shadow sTemp = (_target.gameObject.GetComponent("Shadow")) as Shadow;
-			Outline oTemp = (_target.gameObject.GetComponent("Outline")) as Outline;
+			Shadow sTemp = _target.gameObject.GetComponent("Shadow") as Shadow;
+			Outline oTemp = _target.gameObject.GetComponent("Outline") as Outline;
 			
 			Component[] all = _target.GetComponents<Component>();
 			// When several components share a type name, the last one in component order wins.
@@ -84,8 +84,8 @@ public class TextStyle
 		_target.resizeTextMaxSize = MaxFitSize;
 		
 		Component[] all = _target.GetComponents<Component>();
-		Shadow sTemp = (_target.gameObject.GetComponent("Shadow")) as Shadow;
-		Outline oTemp = (_target.gameObject.GetComponent("Outline")) as Outline;
+		Shadow sTemp = _target.gameObject.GetComponent("Shadow") as Shadow;
+		Outline oTemp = _target.gameObject.GetComponent("Outline") as Outline;
 		foreach(var c in all)
 		{
 			if(c.GetType().Name == "Shadow") sTemp = c as Shadow;
@@ -97,13 +97,13 @@ public class TextStyle
 		if(oTemp == null) oTemp = _target.gameObject.AddComponent<Outline>();
 		if(sTemp == null) sTemp = _target.gameObject.AddComponent<Shadow>();
 		
-		oTemp.effectColor = (OutlineColor);
-		oTemp.effectDistance = (OutlineSize);
-		oTemp.useGraphicAlpha = (OutlineUseTextAlpha);
+		oTemp.effectColor = OutlineColor;
+		oTemp.effectDistance = OutlineSize;
+		oTemp.useGraphicAlpha = OutlineUseTextAlpha;
 		
-		sTemp.effectDistance = (ShadowSize);
-		sTemp.effectColor = (ShadowColor);
-		sTemp.useGraphicAlpha = (ShadowUseTextAlpha);
+		sTemp.effectDistance = ShadowSize;
+		sTemp.effectColor = ShadowColor;
+		sTemp.useGraphicAlpha = ShadowUseTextAlpha;
 	}
 
 	/// <summary>
