@@ -155,7 +155,7 @@ public class ColorMask : MonoBehaviour
 	}
 
 	
-	public static void Set(bool _isActive, float _time = 0.3f, Action _onEnd = null)
+	public static void Set(bool _isActive, float _time = defaultTime, Action _onEnd = null)
 	{
 		Init();
 
